@@ -27,10 +27,10 @@ namespace P038_ODM_utility
         static extern int OpenComA(byte[] sendBuffer,int BaudRate);//open COM
 
         [DllImport("IOCtrl.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
-        static extern int WriteCom(int hUsb, byte[] sendBuffer, int bufferSize);
+        static extern int WriteCom(int hCom, byte[] sendBuffer, int bufferSize);
 
         [DllImport("IOCtrl.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
-        static extern int CloseCom(int hUsb);
+        static extern int CloseCom(int hCom);
 
         [DllImport("IOCtrl.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
         static extern int OpenUsb();
@@ -122,9 +122,8 @@ namespace P038_ODM_utility
                         {
                             ioPar = @"\\.\" + ioPar;
                         }
-                        var asciiBytes = Encoding.ASCII.GetBytes(ioPar);
                         List<byte> comName = new List<byte>();
-                        foreach (var c in asciiBytes) comName.Add(c);
+                        foreach (var c in Encoding.ASCII.GetBytes(ioPar)) comName.Add(c);
                         // The native open call takes a zero-terminated ASCII name, so a 0 byte is
                         // appended.
                         comName.Add(0);
