@@ -169,7 +169,7 @@ namespace P038_ODM_utility
                     // The address is sent as ASCII text, not as the parsed IPAddress; TryParse
                     // only rejects bad input first. Port 9100 and a 5000 timeout come from the
                     // import defaults.
-                    fs = ConnectNetPortByIp(Encoding.ASCII.GetBytes(ioPar));
+                    fs = ConnectNetPortByIp(Encoding.ASCII.GetBytes(ioPar + "\0"));
                     if (fs < 1) { return false; }
                     break;
             }

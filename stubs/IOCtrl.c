@@ -5,7 +5,6 @@
  * USB opens IOCTRL_USB (/dev/usb/lp0 when unset), Net connects by TCP.
  * A handle is the open file descriptor; failure returns -1.
  */
-#include <ctype.h>
 #include <errno.h>
 #include <fcntl.h>
 #include <netdb.h>
@@ -81,24 +80,18 @@ int CloseUsb(int hUsb)
     return close(hUsb);
 }
 
-/* ip is the address as ASCII with no terminating zero, so only address characters are read. */
+/* ip is the address as zero-terminated ASCII. */
 int ConnectNetPortByIp(const char *ip, int port, int timeout)
 {
-    char host[46], service[12];
+    char service[12];
     struct addrinfo hints = { 0 }, *ai;
     struct pollfd pfd;
-    int fd, len = 0, err = 0;
+    int fd, err = 0;
     socklen_t errLen = sizeof err;
-    while (len < 45 && (isxdigit((unsigned char)ip[len]) || ip[len] == '.' || ip[len] == ':'))
-    {
-        host[len] = ip[len];
-        len++;
-    }
-    host[len] = 0;
     snprintf(service, sizeof service, "%d", port);
     hints.ai_flags = AI_NUMERICHOST | AI_NUMERICSERV;
     hints.ai_socktype = SOCK_STREAM;
-    if (getaddrinfo(host, service, &hints, &ai) != 0) { return -1; }
+    if (getaddrinfo(ip, service, &hints, &ai) != 0) { return -1; }
     fd = socket(ai->ai_family, SOCK_STREAM, 0);
     if (fd >= 0)
     {
